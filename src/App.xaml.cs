@@ -1,11 +1,10 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using RalraVan.Cobranzas.Controller;
 using RalraVan.Cobranzas.Services;
+using RalraVan.Cobranzas.Services.Sync;
 using System.Globalization;
-using RalraVan.Cobranzas.Entities;
-using RalraVan.Cobranzas.Views;
-using RalraVan.Cobranzas.Core.Entities;
 
 namespace RalraVan.Cobranzas
 {
@@ -20,7 +19,28 @@ namespace RalraVan.Cobranzas
 
         protected override void OnStart()
         {
-            // Handle when your app starts
+            // Sends the pending collections every MinutosEntreEjecucionesSubidas minutes while the
+            // app runs; a changed value takes effect on the next start.
+            Device.StartTimer(TimeSpan.FromMinutes(Config.ConfigApp.MinutosEntreEjecucionesSubidas), () =>
+            {
+                SubirCobranzasPendientes();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// No user asked for this upload, so a failure is logged instead of shown.
+        /// </summary>
+        static async void SubirCobranzasPendientes()
+        {
+            try
+            {
+                await Sincronizador.SubirDatos();
+            }
+            catch (Exception ex)
+            {
+                Logs.LoggearError("Error en el envío automático de cobranzas -> " + ex.Message);
+            }
         }
 
         protected override void OnSleep()

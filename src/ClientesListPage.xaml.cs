@@ -1,9 +1,7 @@
 using RalraVan.Cobranzas.Controller;
 using RalraVan.Cobranzas.Model;
-using RalraVan.Cobranzas.Model.Config;
-using RalraVan.Cobranzas.Services.Rest;
+using static RalraVan.Cobranzas.Controller.Config;
 using RalraVan.Cobranzas.Services.Sqlite;
-using RalraVan.Cobranzas.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +103,7 @@ namespace RalraVan.Cobranzas
         {
             try
             {
-                Button context = (Button)sender;
+                BindableObject context = (BindableObject)sender;
                 Navigation.PushAsync(new DetalleClientePage((Cliente)context.BindingContext));
             }
             catch (Exception ex)

@@ -52,7 +52,7 @@ namespace RalraVan.Cobranzas
 			}
 		}
 
-		public async Task CerrarCobranzaAsync(System.Object sender , System.EventArgs e)
+		public async void CerrarCobranzaAsync(System.Object sender , System.EventArgs e)
 		{
 			try
 			{

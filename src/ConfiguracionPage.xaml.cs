@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using RalraVan.Cobranzas.Model.Config;
+using static RalraVan.Cobranzas.Controller.Config;
 using RalraVan.Cobranzas.Services;
 
 using Xamarin.Forms;
@@ -127,7 +127,7 @@ namespace RalraVan.Cobranzas
                     DisplayAlert("Error", "Error en la cantidad de minutos ingresados. Este valor no sera modificado.", "OK");
                 }
 
-                ConfigApp.GuardarConfiguracion();
+                GuardarConfiguracion();
 
                 Navigation.PushAsync(new ClientesListPage());
                 Navigation.RemovePage(this);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalraVan.Cobranzas.Helpers;
 using RalraVan.Cobranzas.Model;
 using RalraVan.Cobranzas.Services.Sqlite;
 using Xamarin.Forms;
@@ -30,16 +29,17 @@ namespace RalraVan.Cobranzas
             }
         }
 
-        private async void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void Handle_ItemTapped(object sender, EventArgs e)
         {
-            if (e.Item == null)
+            // The context menu item also routes here; its click carries no item, so the client is
+            // the menu item's BindingContext.
+            var item = e is ItemTappedEventArgs tap ? tap.Item : ((BindableObject)sender).BindingContext;
+            if (item == null)
                 return;
 
             try
             {
-                // The context menu item also routes here. For a MenuItem click the event arguments
-                // are not ItemTappedEventArgs, so the cast in the signature can fail.
-                await Navigation.PushAsync(new CobrosRealizados((ResumenCobranzasCliente)e.Item));
+                await Navigation.PushAsync(new CobrosRealizados((ResumenCobranzasCliente)item));
             }
             catch (Exception ex)
             {

@@ -1,4 +1,4 @@
-using RalraVan.Cobranzas.Controller.MenuAplicacion;
+using RalraVan.Cobranzas.Controller;
 using RalraVan.Cobranzas.Services.Sqlite;
 using RalraVan.Cobranzas.Services.Sync;
 using System;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RalraVan.Cobranzas.Controller;
 using RalraVan.Cobranzas.Model;
 using SQLite;
 using Xamarin.Forms;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using RalraVan.Cobranzas.Model;
-using RalraVan.Cobranzas.Model.Config;
+using static RalraVan.Cobranzas.Controller.Config;
 using System;
 using System.Net.Http;
 using System.Text;

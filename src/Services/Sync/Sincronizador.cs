@@ -1,8 +1,6 @@
 using RalraVan.Cobranzas.Model;
-using RalraVan.Cobranzas.Services.DialogServices;
-using RalraVan.Cobranzas.Services.ErrorLogging;
 using RalraVan.Cobranzas.Services.Sqlite;
-using RalraVan.Cobranzas.ServerConecction;
+using static RalraVan.Cobranzas.Services.Sync.ServerConecction;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
