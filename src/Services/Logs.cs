@@ -22,8 +22,8 @@ namespace RalraVan.Cobranzas.Services
 
 
         /// <summary>
-        /// Clearing the listeners first leaves only the text writer, so trace output goes nowhere
-        /// else.
+        /// Clearing the listeners first leaves only the text writer on the error output, so trace
+        /// output goes nowhere else.
         /// </summary>
         private static void InicializarLogs()
         {
@@ -31,7 +31,7 @@ namespace RalraVan.Cobranzas.Services
             // does not update it.
             loggeador = new TraceSwitch("Cobranzas", "Logs para la aplicacion de Cobranzas de Contoso.", nivelLog.ToString());
             Trace.Listeners.Clear();
-            Trace.Listeners.Add(new TextWriterTraceListener());
+            Trace.Listeners.Add(new TextWriterTraceListener(System.Console.Error));
         }
 
         public static void LoggearError(string mensaje)

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using RalraVan.Cobranzas.Model;
 using RalraVan.Cobranzas.Services.Sync;
@@ -26,6 +28,21 @@ namespace RalraVan.Cobranzas.Tests
             Assert.Equal("Error no controlado en servidor [[División por cero(Cod: System.DivideByZeroException)]]",
                 Error(HttpStatusCode.InternalServerError, "{\"Message\":\"An error has occurred.\",\"ExceptionMessage\":\"División por cero\",\"ExceptionType\":\"System.DivideByZeroException\",\"StackTrace\":\"at x\"}"));
             Assert.Equal("Bad Gateway(Cod: BadGateway)", Error(HttpStatusCode.BadGateway, "<html>Bad Gateway</html>"));
+
+            // A body that is still arriving is read before the message is built.
+            Assert.Equal("Cobranza duplicada(Cod: 409)", new RespuestaServidor(new HttpResponseMessage(HttpStatusCode.Conflict)
+                { Content = new CuerpoDemorado("{\"CodigoError\":\"409\",\"MensajeError\":\"Cobranza duplicada\"}") }).ToString());
+        }
+
+        class CuerpoDemorado : StringContent
+        {
+            public CuerpoDemorado(string cuerpo) : base(cuerpo) { }
+
+            protected override async Task SerializeToStreamAsync(Stream stream, TransportContext context)
+            {
+                await Task.Delay(100);
+                await base.SerializeToStreamAsync(stream, context);
+            }
         }
 
         [Fact]

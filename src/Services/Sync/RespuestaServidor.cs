@@ -24,10 +24,10 @@ namespace RalraVan.Cobranzas.Services.Sync
         }
 
         /// <summary>
-        /// Runs as async void without being awaited, so ErrorRespuesta may still be unset when the
-        /// constructor returns and ToString is called.
+        /// Reads the error body before the constructor returns, so ErrorRespuesta is set by the
+        /// time ToString is called.
         /// </summary>
-        public async void CargarErrorRespuesta(HttpResponseMessage fromHttp)
+        public void CargarErrorRespuesta(HttpResponseMessage fromHttp)
         {
             if (fromHttp.IsSuccessStatusCode)
             {
@@ -36,7 +36,7 @@ namespace RalraVan.Cobranzas.Services.Sync
             {
                 try
                 {
-                    String mensajeError = await fromHttp.Content.ReadAsStringAsync();
+                    String mensajeError = fromHttp.Content.ReadAsStringAsync().Result;
                     // Error parsing runs from the most specific form to the least: the handled
                     // error shape, then the exception shape, then the bare HTTP status and reason.
                     // The first valid result wins.
